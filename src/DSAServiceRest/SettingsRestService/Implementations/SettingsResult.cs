@@ -1,0 +1,11 @@
+namespace DSARestService
+{
+    public class SettingsResult
+    {
+        public bool Success;
+
+        public int ErrorCode;
+
+        public string DsaUrl;
+    }
+}

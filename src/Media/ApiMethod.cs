@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using System.IO;
+using System.Net;
+
+namespace DSARestService
+{
+    public class ApiMethod : BaseApiMethod
+    {
+        public const string REQUEST_BODY_KEY = "__requestbody";
+
+        public const string HTTP_METHOD_GET = "GET";
+        public const string HTTP_METHOD_PATCH = "PATCH";
+        public const string HTTP_METHOD_POST = "POST";
+        public const string HTTP_METHOD_PUT = "PUT";
+        public const string DSA_IDENTITY_HEADER = "X-Dsa-Identity";
+        public const string DSA_IDENTITY_VALUE = "DsaIntegrationBridge";
+
+        private readonly string[] _bodyVerbs = {"PATCH", "POST", "PUT"};
+
+        public ApiMethod(string apiPath, HttpListenerRequest request)
+        {
+            HttpMethod = request.HttpMethod;
+
+            try
+            {
+                if (apiPath.Length < 4)
+                    throw new Exception("Unexpected format");
+
+                var p = apiPath.IndexOf(@"/", StringComparison.Ordinal);
+                if (p < 2)
+                    throw new Exception("Unexpected format");
+
+                var version = apiPath.Substring(1, p - 1);
+                if (!version.Contains(@"."))
+                    version += @".0";
+                Version = new Version(version);
+
+                Method = apiPath.Remove(0, p + 1).ToLowerInvariant();
+                if (Method == "")
+                    throw new Exception("No method found");
+
+                if (request.QueryString.HasKeys())
+                {
+                    foreach (var s in request.QueryString.AllKeys)
+                        Parameters.Add(s.ToLowerInvariant(), request.QueryString[s]);
+                }
+
+                if (Equals(request.Headers[DSA_IDENTITY_HEADER], DSA_IDENTITY_VALUE))
+                {
+                    FromIntegrationBridge = true;
+                }
+                else
+                {
+                    FromIntegrationBridge = false;
+                }
+
+                if (_bodyVerbs.All(v => v != HttpMethod))
+                    return;
+
+                if (!request.HasEntityBody)
+                    return;
+
+                using (var r = new StreamReader(request.InputStream, request.ContentEncoding))
+                {
+                    var b = r.ReadToEnd();
+                    request.InputStream.Close();
+                    Parameters.Add(REQUEST_BODY_KEY, b);
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("Invalid API call", ex);
+            }
+        }
+    }
+}
