@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Enums;
-using Intel.DSA.CommonCore.Global;
+using Intel.DSA.CommonCore;
+using static Intel.DSA.CommonCore.Global;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Interfaces;
 using Intel.DSA.CommonCore.Models.Telemetry;
@@ -18,6 +19,7 @@ using DSAServiceCore;
 using DSAServiceCore.Controllers;
 using DSAServiceCore.Controllers.Computer;
 using DSAServiceCore.Controllers.Session;
+using DSAServiceCore.DsaApp;
 using DSAServiceCore.Interfaces;
 using DSAServiceCore.Models;
 

@@ -15,11 +15,11 @@ namespace DSARestService
             return Populate(statusCode, message, null);
         }
 
-        public ApiResponse Populate(int statusCode, string message, object body)
+        public ApiResponse Populate(int statusCode, string message = null, object content = null)
         {
             StatusCode = statusCode;
             Message = message;
-            Response = body;
+            Response = content;
             return this;
         }
     }

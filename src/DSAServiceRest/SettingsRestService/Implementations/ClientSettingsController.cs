@@ -407,7 +407,7 @@ namespace DSARestService
         public void OpenIcipResult()
         {
             var processName = System.IO.Path.GetFileNameWithoutExtension(Intel.DSA.CommonCore.Helpers.DcaHelper.DcaExecutablePath());
-            if (System.Diagnostics.Process.GetProcesses().Where(p => p.ProcessName.Equals(processName, StringComparison.OrdinalIgnoreCase)).Any())
+            if (System.Diagnostics.Process.GetProcessesByName(processName).Any())
             {
                 return;
             }
@@ -437,11 +437,11 @@ namespace DSARestService
                     }
 
                     //Then wait for any other instances that exist
-                    var surConsentProc = Process.GetProcesses().Where(p => p.ProcessName.Equals(processName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                    var surConsentProc = Process.GetProcessesByName(processName).FirstOrDefault();
                     while (surConsentProc != null)
                     {
                         ProcessController.GetInstance().WaitForProcess(surConsentProc.Id);
-                        surConsentProc = Process.GetProcesses().Where(p => p.ProcessName.Equals(processName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                        surConsentProc = Process.GetProcessesByName(processName).FirstOrDefault();
                     }
 
                     await webSocketController.SendIcipDialogResult(_telemetry.GetOptIn().ToString());

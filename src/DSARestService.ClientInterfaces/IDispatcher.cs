@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace DSARestService.ClientInterfaces
+{
+    public interface IDispatcher
+    {
+        Task<ApiResponse> Dispatch(BaseApiMethod method);
+    }
+}

@@ -1,0 +1,11 @@
+namespace DSARestService.ClientModels
+{
+    public enum DownloadState
+    {
+        Queued,
+        Downloading,
+        Completed,
+        Failed,
+        Cancelled
+    }
+}

@@ -1,0 +1,8 @@
+namespace DSARestService.ClientModels
+{
+    public enum InstallMode
+    {
+        Install,
+        Silent
+    }
+}

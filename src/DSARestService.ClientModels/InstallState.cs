@@ -1,0 +1,11 @@
+namespace DSARestService.ClientModels
+{
+    public enum InstallState
+    {
+        Queued,
+        Installing,
+        Installed,
+        Failed,
+        Cancelled
+    }
+}

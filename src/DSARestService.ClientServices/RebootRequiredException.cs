@@ -1,0 +1,8 @@
+using System;
+
+namespace DSARestService.ClientServices
+{
+    public class RebootRequiredException : Exception
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DSAServiceCore.Controllers.Computer
+{
+    public enum SystemReportOutputType
+    {
+        Html
+    }
+}

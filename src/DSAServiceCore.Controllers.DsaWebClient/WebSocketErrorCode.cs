@@ -1,0 +1,7 @@
+namespace DSAServiceCore.Controllers.DsaWebClient
+{
+    public enum WebSocketErrorCode
+    {
+        IcipDialogOpenFailed
+    }
+}

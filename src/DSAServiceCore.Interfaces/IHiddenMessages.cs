@@ -1,0 +1,7 @@
+namespace DSAServiceCore.Interfaces
+{
+    public interface IHiddenMessages
+    {
+        int SetMessageHiddenStatus(string messageId, string hidden, string duration);
+    }
+}

@@ -1,0 +1,8 @@
+namespace DSAServiceCore.Interfaces
+{
+    public interface IWebSocketListener
+    {
+        int HttpPort { get; }
+        void SendToAll(string message);
+    }
+}

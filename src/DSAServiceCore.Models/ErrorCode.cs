@@ -1,0 +1,16 @@
+namespace DSAServiceCore.Models
+{
+    public enum ErrorCode
+    {
+        Success = 0,
+        SettingsNameIncorrect,
+        SettingsNoFlag,
+        SettingsFormatWrong,
+        SettingSetFailed,
+        FolderPathNullOrEmpty,
+        FolderOpenFailed,
+        IcipDialogUninstalled,
+        IcipDialogOpenFailed,
+        InvalidParameters
+    }
+}

@@ -1,0 +1,6 @@
+namespace Intel.DSA.CommonCore.Controllers
+{
+    public abstract class LoggingBaseClass
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Intel.DSA.CommonCore.Enums
+{
+    public enum ErrorCode
+    {
+        ErrorCreatingTemporaryProcess = -1
+    }
+}

@@ -1,0 +1,10 @@
+namespace Intel.DSA.CommonCore.Enums
+{
+    public enum NotificationFrequencyEnum
+    {
+        Never,
+        Immediate,
+        Daily,
+        Weekly
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Intel.DSA.CommonCore.Models.Telemetry
+{
+    public class RestNoIdException : Exception
+    {
+        public RestNoIdException(string message) : base(message)
+        {
+        }
+    }
+}

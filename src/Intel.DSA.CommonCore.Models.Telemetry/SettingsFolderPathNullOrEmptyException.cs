@@ -1,0 +1,8 @@
+using System;
+
+namespace Intel.DSA.CommonCore.Models.Telemetry
+{
+    public class SettingsFolderPathNullOrEmptyException : Exception
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Intel.DSA.CommonCore.Models.Telemetry
+{
+    public class SettingsOpenFolderFailedException : Exception
+    {
+        public SettingsOpenFolderFailedException(string message) : base(message)
+        {
+        }
+    }
+}
