@@ -52,17 +52,17 @@ namespace DSAServiceCore.DsaApp
 
         private static async Task Serve()
         {
-            while (_httpListener.IsListening)
+            try
             {
-                try
+                while (true)
                 {
                     var context = await _httpListener.GetContextAsync();
                     var _ = Task.Run(() => Answer(context));
                 }
-                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
-                {
-                    // stopped
-                }
+            }
+            catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+            {
+                // stopped
             }
         }
 
