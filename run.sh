@@ -12,7 +12,7 @@ dotnet build stubs/Installer -nologo -v q
 # The backend stand-in, at the port of BackendUrl.Production in src/App.config
 python3 -m http.server 28387 --bind 127.0.0.1 --directory stubs/backend >/dev/null 2>&1 &
 backend=$!
-trap 'kill $backend' EXIT
+trap 'kill $backend 2>/dev/null || true' EXIT
 
 case "${1:-}" in
     test)
