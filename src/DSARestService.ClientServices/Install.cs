@@ -102,11 +102,12 @@ namespace DSARestService.ClientServices
         private static InstallState RunPackage(int id, InstallMode mode)
         {
             var update = PersistentSession.GetInstance().LatestResults?.Updates.FirstOrDefault(u => u.Id == id);
+            var packagePath = update == null ? null : Download.GetPackagePath(update);
             var state = InstallState.Failed;
-            if (update != null && File.Exists(Download.GetPackagePath(update)))
+            if (File.Exists(packagePath))
             {
                 var processController = ProcessController.GetInstance();
-                var processId = processController.StartProcess(Download.GetPackagePath(update),
+                var processId = processController.StartProcess(packagePath,
                     mode == InstallMode.Silent ? update.SilentArguments : update.InstallArguments);
                 state = processController.WaitForProcess(processId) == 0 ? InstallState.Installed : InstallState.Failed;
             }

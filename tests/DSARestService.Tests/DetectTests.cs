@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+using Intel.DSA.CommonCore.Helpers;
 using Microsoft.Win32;
 using Xunit;
 
@@ -29,6 +31,8 @@ namespace DSARestService.Tests
             Assert.Equal(new[] { 1, 2 }, results["Updates"].Select(update => (int)update["Id"]));
             Assert.Equal("m1", (string)results["Messages"][0]["Id"]);
             Assert.NotNull(results["InstallHistory"]["TotalCount"]);
+            // A Prod build (the committed config) saves no results in the log folder
+            Assert.False(File.Exists(Path.Combine(Common.DataFolder, "detect-getproductsanddownloadsafterinstall.json")));
         }
 
         [Fact]

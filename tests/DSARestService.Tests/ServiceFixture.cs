@@ -41,7 +41,8 @@ namespace DSARestService.Tests
                 machine.DeleteSubKeyTree(@"SOFTWARE\Intel\DSA", false);
             }
 
-            foreach (var file in new[] { "InstallHistory.json", "HiddenUpdates.json", "HiddenMessages.json", "DSAService.log" })
+            foreach (var file in new[] { "InstallHistory.json", "HiddenUpdates.json", "HiddenMessages.json", "DSAService.log",
+                         "detect-getproductsanddownloadsafterinstall.json" })
             {
                 File.Delete(Path.Combine(Common.DataFolder, file));
             }
