@@ -194,7 +194,7 @@ namespace DSARestService
                                 {
                                     _settings.SetLanguageSetting(languageSetting);
 
-                                    var isSystemDefaultLanguage = (int)languageSetting == (int)Intel.DSA.CommonCore.Enums.LanguageSetting.SystemDefault;
+                                    var isSystemDefaultLanguage = languageSetting == Intel.DSA.CommonCore.Enums.LanguageSetting.SystemDefault;
                                     int updateTrayLanguageResult = _updateTrayLanguage(isSystemDefaultLanguage);
 
                                     Intel.DSA.CrossCommonCore.Rules.Enums.UserLanguage userLanguage = default;
@@ -427,8 +427,7 @@ namespace DSARestService
                     }
 
                     //SurConsent is slow for the user, wait for it with standard synchronous process wait
-                    int idToWaitFor = (int)waitResult;
-                    int consentWaitResult = ProcessController.GetInstance().WaitForProcess(idToWaitFor);
+                    int consentWaitResult = ProcessController.GetInstance().WaitForProcess(waitResult);
                     if (consentWaitResult == (int)Intel.DSA.CommonCore.Enums.ErrorCode.ErrorCreatingTemporaryProcess)
                     {
                         _logging.TraceError("SurConsent returned error", GetType());
