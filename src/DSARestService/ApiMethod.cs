@@ -16,7 +16,7 @@ namespace DSARestService
         public const string DSA_IDENTITY_HEADER = "X-Dsa-Identity";
         public const string DSA_IDENTITY_VALUE = "DsaIntegrationBridge";
 
-        private readonly string[] _bodyVerbs = {"PATCH", "POST", "PUT"};
+        private readonly string[] _bodyVerbs = {HTTP_METHOD_PATCH, HTTP_METHOD_POST, HTTP_METHOD_PUT};
 
         public ApiMethod(string apiPath, HttpListenerRequest request)
         {
@@ -27,23 +27,23 @@ namespace DSARestService
                 if (apiPath.Length < 4)
                     throw new Exception("Unexpected format");
 
-                var p = apiPath.IndexOf(@"/", StringComparison.Ordinal);
-                if (p < 2)
+                var slashIndex = apiPath.IndexOf(@"/", StringComparison.Ordinal);
+                if (slashIndex < 2)
                     throw new Exception("Unexpected format");
 
-                var version = apiPath.Substring(1, p - 1);
+                var version = apiPath.Substring(1, slashIndex - 1);
                 if (!version.Contains(@"."))
                     version += @".0";
                 Version = new Version(version);
 
-                Method = apiPath.Remove(0, p + 1).ToLowerInvariant();
+                Method = apiPath.Remove(0, slashIndex + 1).ToLowerInvariant();
                 if (Method == "")
                     throw new Exception("No method found");
 
                 if (request.QueryString.HasKeys())
                 {
-                    foreach (var s in request.QueryString.AllKeys)
-                        Parameters.Add(s.ToLowerInvariant(), request.QueryString[s]);
+                    foreach (var key in request.QueryString.AllKeys)
+                        Parameters.Add(key.ToLowerInvariant(), request.QueryString[key]);
                 }
 
                 if (Equals(request.Headers[DSA_IDENTITY_HEADER], DSA_IDENTITY_VALUE))
@@ -61,11 +61,11 @@ namespace DSARestService
                 if (!request.HasEntityBody)
                     return;
 
-                using (var r = new StreamReader(request.InputStream, request.ContentEncoding))
+                using (var reader = new StreamReader(request.InputStream, request.ContentEncoding))
                 {
-                    var b = r.ReadToEnd();
+                    var body = reader.ReadToEnd();
                     request.InputStream.Close();
-                    Parameters.Add(REQUEST_BODY_KEY, b);
+                    Parameters.Add(REQUEST_BODY_KEY, body);
                 }
             }
             catch (Exception ex)
