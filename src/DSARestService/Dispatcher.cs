@@ -140,7 +140,7 @@ namespace DSARestService
                             }
 
                             var detect = new Detect();
-                            DSAServiceCore.Models.ScanResults scanResults;
+                            ScanResults scanResults;
                             if (method.Method == "detect/getproductsanddownloads")
                             {
                                 scanResults = await detect.GetProductsAndDownloads(lang, pageSize, method.FromIntegrationBridge);
@@ -527,7 +527,7 @@ namespace DSARestService
                             break;
                         }
 
-                        var report = new DSARestService.ClientServices.Report();
+                        var report = new Report();
                         var reportHtml = report.ReportHtml();
                         response.Populate(200, string.Empty, reportHtml);
                         break;
@@ -612,10 +612,9 @@ namespace DSARestService
         private static bool IsSupportedVerb(BaseApiMethod method, ApiResponse response, string verb)
         {
             if (method.HttpMethod == verb) return true;
-            {
-                response.Populate(405, $"Dispatcher.V1Dispatch: {method.Method} does not support {method.HttpMethod}");
-                return false;
-            }
+
+            response.Populate(405, $"Dispatcher.V1Dispatch: {method.Method} does not support {method.HttpMethod}");
+            return false;
         }
     }
 }
